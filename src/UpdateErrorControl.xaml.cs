@@ -1,0 +1,21 @@
+namespace SetupPagesLib
+{
+    using System.Windows;
+    using SetupPagesLib.Properties;
+    using WixInstallBA;
+
+    /// <summary>
+    /// Interaction logic for UpdateErrorControl.xaml
+    /// </summary>
+    public partial class UpdateErrorControl : UserControlBase
+    {
+        public UpdateErrorControl()
+        {
+            InitializeComponent();
+            // The product name comes from the bundle variable, so the message reads correctly for
+            // any core product.
+            UpdateErrorTextBlock.Text = string.Format(Resources.UpdateErrorControl_CantUninstall, 
+                WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("BundleCoreProductName"));
+        }
+    }
+}
