@@ -2,6 +2,7 @@ namespace SetupPagesLib
 {
     using System.Threading;
     using WixInstallBA;
+    using WixInstallBA = global::WixInstallBA;
 
     /// <summary>
     /// Tracks whether a proxy has asked for credentials; the flag only ever goes from false to true

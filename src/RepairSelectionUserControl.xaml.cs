@@ -5,6 +5,7 @@ namespace SetupPagesLib
     using System.Windows.Controls;
     using System.Windows.Media.Imaging;
     using WixInstallBA;
+    using WixInstallBA = global::WixInstallBA;
 
     /// <summary>
     /// Interaction logic for RepairSelectionUserControl.xaml

@@ -3,6 +3,7 @@ namespace SetupPagesLib
     using System.Windows;
     using System.Windows.Controls;
     using WixInstallBA;
+    using WixInstallBA = global::WixInstallBA;
 
     /// <summary>
     /// Interaction logic for SetupPagesLibStyles.xaml

@@ -3,6 +3,7 @@ namespace SetupPagesLib
     using System.Windows;
     using SetupPagesLib.Properties;
     using WixInstallBA;
+    using WixInstallBA = global::WixInstallBA;
 
     /// <summary>
     /// Interaction logic for UpdateErrorControl.xaml
@@ -14,7 +15,7 @@ namespace SetupPagesLib
             InitializeComponent();
             // The product name comes from the bundle variable, so the message reads correctly for
             // any core product.
-            UpdateErrorTextBlock.Text = string.Format(Resources.UpdateErrorControl_CantUninstall, 
+            UpdateErrorTextBlock.Text = string.Format(Properties.Resources.UpdateErrorControl_CantUninstall, 
                 WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("BundleCoreProductName"));
         }
     }

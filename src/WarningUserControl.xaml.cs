@@ -7,6 +7,7 @@ namespace SetupPagesLib
     using System.Windows.Data;
     using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
     using WixInstallBA;
+    using WixInstallBA = global::WixInstallBA;
 
     /// <summary>
     /// Interaction logic for WarningUserControl.xaml
