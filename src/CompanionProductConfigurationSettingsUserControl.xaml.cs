@@ -25,6 +25,7 @@ namespace SetupPagesLib
         {
             // Initialize Component
             InitializeComponent();
+            this.DataContext = new WorkSpacesViewModel();
         }
 
         /// <summary>

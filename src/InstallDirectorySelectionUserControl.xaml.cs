@@ -111,6 +111,7 @@ namespace SetupPagesLib
                 return;
 
             bool enableInstallButton = ch.IsChecked.Value;
+            WixInstallBA.WixInstallBA.SetupView.CollapseButtonPane(enableInstallButton, InstallDirectorySetupButtonPage, true);
             }
 
         private void timerEvent(object sender, EventArgs args)

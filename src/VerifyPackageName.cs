@@ -150,6 +150,10 @@ namespace SetupPagesLib
                 {
                     fi = new ExeFileAttributes(path);
                 }
+                if (fi != null)
+                {
+                    fi.m_regex = m_regex;
+                }
 
             }
             catch (Exception e)
