@@ -85,7 +85,8 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// Read once from Layout.xml beside WixInstallBA.dll.
+        /// Read once from Layout.xml beside WixInstallBA.dll (where it was loaded from, when it
+        /// runs from a shadow copy).
         /// </summary>
         public LayoutSettings LayoutSettings
         {
@@ -93,7 +94,7 @@ namespace WixInstallBA
             {
                 if (m_layoutSettings == null)
                 {
-                    string folder = Path.GetDirectoryName(typeof(SetupModel).Assembly.Location);
+                    string folder = Path.GetDirectoryName(new Uri(typeof(SetupModel).Assembly.CodeBase).LocalPath);
                     m_layoutSettings = LayoutSettings.Load(Path.Combine(folder, "Layout.xml"));
                 }
                 return m_layoutSettings;
@@ -108,10 +109,18 @@ namespace WixInstallBA
             return IsWixVariableExists(name) ? Engine.StringVariables[name] : string.Empty;
         }
 
+        /// <summary>
+        /// Raises BundlePropertyChanged when the value changes; the view models that follow the
+        /// event write the value back, which then ends there.
+        /// </summary>
         public void SetStringVariable(string name, string value)
         {
+            bool isChanged = !IsWixVariableExists(name) || Engine.StringVariables[name] != value;
             Engine.StringVariables[name] = value;
-            BundlePropertyChanged?.Invoke(this, name, value);
+            if (isChanged)
+            {
+                BundlePropertyChanged?.Invoke(this, name, value);
+            }
         }
 
         public string ExpandStringVariables(string text)
