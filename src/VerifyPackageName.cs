@@ -78,7 +78,7 @@ namespace SetupPagesLib
                 string exepath = Application.ExecutablePath;
                 // The running setup's own ID is listed first, so picking the setup executable
                 // itself is reported as a duplicate. It is added only once per process.
-                string self = GetFileID(exepath.ToLower());
+                string self = GetFileID(exepath);
 
                 if (!m_addedPackList.Contains(self))
                 {
