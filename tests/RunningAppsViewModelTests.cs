@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace SetupPagesLib.Tests
+{
+    [Collection("Bundle")]
+    public class RunningAppsViewModelTests
+    {
+        readonly BundleFixture m_bundle;
+
+        public RunningAppsViewModelTests(BundleFixture bundle)
+        {
+            m_bundle = bundle;
+        }
+
+        [Fact]
+        public void WaitReturnsWhatAnotherThreadDecided()
+        {
+            RunningAppsViewModel completed = new RunningAppsViewModel(() => { });
+            Task<RunningAppResult> completedWait = Task.Run(() => completed.Wait());
+            Task.Run(() => completed.Complete()).Wait();
+            RunningAppResult completedResult = completedWait.Result;
+
+            RunningAppsViewModel cancelled = new RunningAppsViewModel(() => { });
+            Task<RunningAppResult> cancelledWait = Task.Run(() => cancelled.Wait());
+            Task.Run(() => cancelled.Cancel()).Wait();
+
+            Assert.Equal(RunningAppResult.COMPLETED, completedResult);
+            Assert.Equal(RunningAppResult.CANCELLED, cancelledWait.Result);
+        }
+
+        [Fact]
+        public void ReScanEmptiesTheListBeforeTheRescanAction()
+        {
+            RunningAppsViewModel viewModel = null;
+            viewModel = new RunningAppsViewModel(() => viewModel.Applications.Add(new RunningApp { Name = "editor", ProcessId = 42 }));
+            viewModel.Applications.Add(new RunningApp { Name = "closed", ProcessId = 7 });
+
+            viewModel.ReScan();
+
+            RunningApp application = Assert.Single(viewModel.Applications);
+            Assert.Equal("editor", application.Name);
+        }
+
+        [Fact]
+        public void ReScanLogsAFailingRescanAction()
+        {
+            RunningAppsViewModel viewModel = new RunningAppsViewModel(() => { throw new InvalidOperationException("scan failed"); });
+            viewModel.Applications.Add(new RunningApp { Name = "closed", ProcessId = 7 });
+
+            viewModel.ReScan();
+
+            Assert.Empty(viewModel.Applications);
+            Assert.Contains("Failed rescan with error System.InvalidOperationException: scan failed", File.ReadAllText(m_bundle.LogFile));
+        }
+    }
+}
