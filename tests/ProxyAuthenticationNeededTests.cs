@@ -13,7 +13,7 @@ namespace SetupPagesLib.Tests
         /// ResolveExternalPayload.INSTANCE raises ProxyAuthenticationNeeded twice.
         /// </summary>
         [Fact]
-        public void TheFirstProxyRequestSetsTheFlagAndNotifiesOnce()
+        public async Task TheFirstProxyRequestSetsTheFlagAndNotifiesOnce()
         {
             TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
             portFinder.Start();
@@ -40,7 +40,7 @@ namespace SetupPagesLib.Tests
             {
                 Assert.Throws<WebException>(() => WixInstallBA.ResolveExternalPayload.INSTANCE.TryBUDDIConnection(new NetworkCredential("user", "secret")));
                 Assert.Throws<WebException>(() => WixInstallBA.ResolveExternalPayload.INSTANCE.TryBUDDIConnection(new NetworkCredential("user", "secret")));
-                Assert.True(answers.Wait(10000));
+                Assert.Same(answers, await Task.WhenAny(answers, Task.Delay(10000)));
             }
             finally
             {

@@ -16,19 +16,19 @@ namespace SetupPagesLib.Tests
         }
 
         [Fact]
-        public void WaitReturnsWhatAnotherThreadDecided()
+        public async Task WaitReturnsWhatAnotherThreadDecided()
         {
             RunningAppsViewModel completed = new RunningAppsViewModel(() => { });
             Task<RunningAppResult> completedWait = Task.Run(() => completed.Wait());
-            Task.Run(() => completed.Complete()).Wait();
-            RunningAppResult completedResult = completedWait.Result;
+            await Task.Run(() => completed.Complete());
+            RunningAppResult completedResult = await completedWait;
 
             RunningAppsViewModel cancelled = new RunningAppsViewModel(() => { });
             Task<RunningAppResult> cancelledWait = Task.Run(() => cancelled.Wait());
-            Task.Run(() => cancelled.Cancel()).Wait();
+            await Task.Run(() => cancelled.Cancel());
 
             Assert.Equal(RunningAppResult.COMPLETED, completedResult);
-            Assert.Equal(RunningAppResult.CANCELLED, cancelledWait.Result);
+            Assert.Equal(RunningAppResult.CANCELLED, await cancelledWait);
         }
 
         [Fact]
