@@ -71,7 +71,8 @@ namespace WixInstallBA
         {
             SetupView = new SetupView(SetupViewModel);
             SetupView.Show();
-            Engine.Detect();
+            // Detects from inside the dispatcher, which the end of a setup shuts down.
+            WixInstallBADispatcher.BeginInvoke(new Action(Engine.Detect));
             Dispatcher.Run();
         }
 
