@@ -7,7 +7,7 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 namespace WixInstallBA
 {
     /// <summary>
-    /// Raised with the variable's name and new value each time SetStringVariable writes one.
+    /// Raised with the variable's name and new value when SetStringVariable changes one.
     /// </summary>
     public delegate void BundlePropertyChangedEventHandler(object sender, string propertyName, string propertyValue);
 
