@@ -1,7 +1,8 @@
 // Stand-in for WiX's Burn engine: the IBootstrapperEngine that BootstrapperCore's Engine wraps.
-// String variables, formatting, the log and Burn's order of callbacks; the members that no
-// caller reaches stay empty.
+// String variables, formatting, the log and Burn's order of callbacks on an engine thread, with
+// stepped progress and the layout copy; the members that no caller reaches stay empty.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -16,11 +17,32 @@ namespace Burn
     {
         const int E_NOTFOUND = unchecked((int)0x80070490);
         const int E_MOREDATA = unchecked((int)0x800700EA);
+        const int ERROR_INSTALL_USEREXIT = 1602;
+        const int ProgressStep = 10;
+        const int ProgressStepPause = 300;
 
         static readonly Regex s_variableReference = new Regex(@"\[([^\[\]]+)\]");
 
         readonly Dictionary<string, string> m_variables = new Dictionary<string, string>();
         readonly ManualResetEvent m_quit = new ManualResetEvent(false);
+        readonly BlockingCollection<Action> m_engineWork = new BlockingCollection<Action>();
+        LaunchAction m_plannedAction;
+
+        /// <summary>
+        /// Detect, Plan and Apply run in turn on one background thread, as Burn's engine thread.
+        /// </summary>
+        public BurnEngine()
+        {
+            Thread engineThread = new Thread(() =>
+            {
+                foreach (Action work in m_engineWork.GetConsumingEnumerable())
+                {
+                    work();
+                }
+            });
+            engineThread.IsBackground = true;
+            engineThread.Start();
+        }
 
         /// <summary>
         /// The bootstrapper application whose callbacks Detect, Plan and Apply drive.
@@ -131,20 +153,72 @@ namespace Burn
 
         public void Detect(IntPtr hwndParent)
         {
-            Application.OnDetectBegin(GetVariable("WixBundleInstalled") == "1", 0);
-            Application.OnDetectComplete(0);
+            m_engineWork.Add(() =>
+            {
+                Application.OnDetectBegin(GetVariable("WixBundleInstalled") == "1", 0);
+                Application.OnDetectComplete(0);
+            });
         }
 
         public void Plan(LaunchAction action)
         {
-            Application.OnPlanBegin(0);
-            Application.OnPlanComplete(0);
+            m_engineWork.Add(() =>
+            {
+                m_plannedAction = action;
+                Application.OnPlanBegin(0);
+                Application.OnPlanComplete(0);
+            });
         }
 
+        /// <summary>
+        /// Progress from 0 to 100 % in steps, stopped with ERROR_INSTALL_USEREXIT when a callback
+        /// answers Cancel; then, for a layout, the copy into WixBundleLayoutDirectory.
+        /// </summary>
         public void Apply(IntPtr hwndParent)
         {
-            Application.OnApplyBegin();
-            Application.OnApplyComplete(0, ApplyRestart.None);
+            m_engineWork.Add(() =>
+            {
+                Application.OnApplyBegin();
+                int status = 0;
+                for (int percentage = 0; percentage <= 100; percentage += ProgressStep)
+                {
+                    if (Application.OnProgress(percentage, percentage) == Result.Cancel
+                        || Application.OnExecuteProgress(string.Empty, percentage, percentage) == Result.Cancel)
+                    {
+                        status = ERROR_INSTALL_USEREXIT;
+                        break;
+                    }
+                    Thread.Sleep(ProgressStepPause);
+                }
+                if (status == 0 && m_plannedAction == LaunchAction.Layout)
+                {
+                    status = CopyLayout();
+                }
+                Application.OnApplyComplete(status, ApplyRestart.None);
+            });
+        }
+
+        /// <summary>
+        /// Copies the files of the launcher's folder into WixBundleLayoutDirectory; the error's
+        /// code when that fails.
+        /// </summary>
+        int CopyLayout()
+        {
+            try
+            {
+                string layoutDirectory = GetVariable("WixBundleLayoutDirectory");
+                Directory.CreateDirectory(layoutDirectory);
+                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(GetVariable("WixBundleSourceProcessPath"))))
+                {
+                    File.Copy(file, Path.Combine(layoutDirectory, Path.GetFileName(file)), true);
+                }
+                return 0;
+            }
+            catch (Exception e)
+            {
+                Log(LogLevel.Error, string.Format("The layout cannot be made: {0}", e.Message));
+                return e.HResult;
+            }
         }
 
         public void Quit(int dwExitCode)

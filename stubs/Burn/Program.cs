@@ -28,21 +28,33 @@ namespace Burn
             public RelationType relation;
             [MarshalAs(UnmanagedType.Bool)]
             public bool passthrough;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string wzLayoutDirectory;
+        }
+
+        static readonly string[] s_switches = { "layout", "passive", "quiet", "uninstall", "repair", "modify", "log", "l" };
+
+        static bool IsSwitch(string argument)
+        {
+            return (argument.StartsWith("/") || argument.StartsWith("-")) && Array.IndexOf(s_switches, argument.Substring(1).ToLowerInvariant()) >= 0;
         }
 
         /// <summary>
-        /// /layout [dir], /passive, /quiet, /uninstall, /repair, /modify, /log file and
-        /// Name=Value; the Name=Value arguments reach the application as its command line.
+        /// /layout [dir], /passive, /quiet, /uninstall, /repair, /modify, /log file (or /l file)
+        /// and Name=Value; the Name=Value arguments reach the application as its command line.
         /// </summary>
         static int Main(string[] args)
         {
             BurnEngine engine = new BurnEngine();
+            string launcherPath = typeof(Program).Assembly.Location;
+            engine.SetVariable("WixBundleSourceProcessPath", launcherPath);
+            engine.SetVariable("WixBundleLog", Path.Combine(Path.GetTempPath(), string.Format("{0}_{1:yyyyMMddHHmmss}.log", Path.GetFileNameWithoutExtension(launcherPath), DateTime.Now)));
             BurnCommand burnCommand = new BurnCommand { action = LaunchAction.Install, display = Display.Full, restart = Restart.Prompt, nCmdShow = 1 };
             List<string> applicationArguments = new List<string>();
             for (int i = 0; i < args.Length; i++)
             {
                 string argument = args[i];
-                bool hasNext = i + 1 < args.Length && !args[i + 1].StartsWith("/") && !args[i + 1].StartsWith("-");
+                bool hasNext = i + 1 < args.Length && !IsSwitch(args[i + 1]);
                 if (!argument.StartsWith("/") && !argument.StartsWith("-"))
                 {
                     int separator = argument.IndexOf('=');
@@ -59,7 +71,8 @@ namespace Burn
                         burnCommand.action = LaunchAction.Layout;
                         if (hasNext)
                         {
-                            engine.SetVariable("WixBundleLayoutDirectory", Path.GetFullPath(args[++i]));
+                            burnCommand.wzLayoutDirectory = Path.GetFullPath(args[++i]);
+                            engine.SetVariable("WixBundleLayoutDirectory", burnCommand.wzLayoutDirectory);
                         }
                         break;
                     case "passive":
@@ -78,6 +91,7 @@ namespace Burn
                         burnCommand.action = LaunchAction.Modify;
                         break;
                     case "log":
+                    case "l":
                         if (hasNext)
                         {
                             engine.SetVariable("WixBundleLog", Path.GetFullPath(args[++i]));
