@@ -59,7 +59,18 @@ namespace WixInstallBA
             set { m_plannedAction = value; }
         }
 
-        public Display LayoutUIMode { get; set; }
+        /// <summary>
+        /// Kept in the BeLayoutDisplay variable, where the layout page's command stores it too.
+        /// </summary>
+        public Display LayoutUIMode
+        {
+            get
+            {
+                Display layoutUIMode;
+                return Enum.TryParse(SafeStringVariable("BeLayoutDisplay"), out layoutUIMode) ? layoutUIMode : Display.Unknown;
+            }
+            set { SetStringVariable("BeLayoutDisplay", value.ToString()); }
+        }
 
         public string LayoutDirectory
         {
@@ -85,8 +96,15 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// Read once from Layout.xml beside WixInstallBA.dll (where it was loaded from, when it
-        /// runs from a shadow copy).
+        /// The folder WixInstallBA.dll was loaded from (not its shadow copy).
+        /// </summary>
+        internal static string AssemblyFolder
+        {
+            get { return Path.GetDirectoryName(new Uri(typeof(SetupModel).Assembly.CodeBase).LocalPath); }
+        }
+
+        /// <summary>
+        /// Read once from Layout.xml beside WixInstallBA.dll.
         /// </summary>
         public LayoutSettings LayoutSettings
         {
@@ -94,8 +112,7 @@ namespace WixInstallBA
             {
                 if (m_layoutSettings == null)
                 {
-                    string folder = Path.GetDirectoryName(new Uri(typeof(SetupModel).Assembly.CodeBase).LocalPath);
-                    m_layoutSettings = LayoutSettings.Load(Path.Combine(folder, "Layout.xml"));
+                    m_layoutSettings = LayoutSettings.Load(Path.Combine(AssemblyFolder, "Layout.xml"));
                 }
                 return m_layoutSettings;
             }

@@ -20,13 +20,28 @@ namespace WixInstallBA
         /// <summary>
         /// Makes the window, with SetupViewModel as DataContext and the SetupPagesLibStyles
         /// dictionary merged, and every page of the layout in it, hidden but the initializing one.
+        /// Below the pages, the window's own button opens the package cache page.
         /// </summary>
         public SetupView(SetupViewModel viewModel)
         {
             Grid pageHost = new Grid();
-            m_window = new Window { Title = viewModel.Product_Title, Width = 640, Height = 480, DataContext = viewModel, Content = pageHost };
+            Button packageCacheButton = new Button { Content = "Package cache...", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(5) };
+            packageCacheButton.Click += (sender, e) => ButtonClick_PageChange_Modal(sender, e, GetPageByName("RedefineWixPackageCachePage"), true);
+            DockPanel.SetDock(packageCacheButton, Dock.Bottom);
+            DockPanel windowContent = new DockPanel();
+            windowContent.Children.Add(packageCacheButton);
+            windowContent.Children.Add(pageHost);
+            m_window = new Window { Title = viewModel.Product_Title, Width = 640, Height = 480, DataContext = viewModel, Content = windowContent };
             m_window.Resources.MergedDictionaries.Add((ResourceDictionary)Application.LoadComponent(new Uri("/SetupPagesLib;component/SetupPagesLibStyles.xaml", UriKind.Relative)));
-            m_window.Closed += (sender, e) => WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
+            m_window.Closed += (sender, e) =>
+            {
+                // Closed before the setup succeeded or failed: the user cancelled it.
+                if (viewModel.InstallState != InstallState.Success && viewModel.InstallState != InstallState.Error)
+                {
+                    WixInstallBA.SetupModel.Result = SetupModel.ERROR_INSTALL_USEREXIT;
+                }
+                WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
+            };
             foreach (string typeName in WixInstallBA.SetupModel.LayoutSettings.Pages)
             {
                 UserControlBase control = (UserControlBase)Activator.CreateInstance(Type.GetType(typeName, true));

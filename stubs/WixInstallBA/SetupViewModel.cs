@@ -2,6 +2,8 @@
 // companion-product lists, as the pages of SetupPagesLib bind and call them.
 using System;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.IO.Compression;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using static WixInstallBA.LayoutUtil.StrValueInterpreter;
 
@@ -210,17 +212,37 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// Records the status; the error or finish page follows the new state, and without the
-        /// full UI the wizard ends here.
+        /// Records the status and zips the bundle log; the error or finish page follows the new
+        /// state, and without the full UI the wizard ends here.
         /// </summary>
         internal void OnApplyComplete(int status)
         {
             m_model.Result = status;
+            ZipLogFile();
             InstallState = status == 0 ? InstallState.Success : InstallState.Error;
             if (m_model.Display != Display.Full)
             {
                 WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
             }
+        }
+
+        /// <summary>
+        /// Zips the bundle log into a .zip beside it, for the pages' "Show all log files".
+        /// </summary>
+        void ZipLogFile()
+        {
+            string logFile = m_model.LogFilePath;
+            if (!File.Exists(logFile))
+            {
+                return;
+            }
+            string zipPath = Path.ChangeExtension(logFile, ".zip");
+            File.Delete(zipPath);
+            using (ZipArchive archive = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+            {
+                archive.CreateEntryFromFile(logFile, Path.GetFileName(logFile));
+            }
+            ZipPathAllLogFiles = zipPath;
         }
     }
 
@@ -328,9 +350,19 @@ namespace WixInstallBA
 
     public class DatasetViewModel : SetupNotifyPropertyChanged
     {
+        /// <summary>
+        /// The pages check and uncheck the feature too; its IsChecked is raised as this one's.
+        /// </summary>
         public DatasetViewModel(FeatureViewModel featureViewModel)
         {
             FeatureViewModel = featureViewModel;
+            featureViewModel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "IsChecked")
+                {
+                    OnPropertyChanged("IsChecked");
+                }
+            };
         }
 
         public FeatureViewModel FeatureViewModel { get; private set; }
@@ -338,11 +370,7 @@ namespace WixInstallBA
         public bool IsChecked
         {
             get { return FeatureViewModel.IsChecked; }
-            set
-            {
-                FeatureViewModel.IsChecked = value;
-                OnPropertyChanged("IsChecked");
-            }
+            set { FeatureViewModel.IsChecked = value; }
         }
     }
 

@@ -51,6 +51,8 @@ namespace WixInstallBA
         {
             Engine.Log(LogLevel.Standard, string.Format("WixInstallBA created with action {0} and display {1}", Command.Action, Command.Display));
             WixInstallBADispatcher = Dispatcher.CurrentDispatcher;
+            // The package cache page runs its helper from this folder.
+            SetupModel.SetStringVariable("WixExtractedTempFolder", SetupModel.AssemblyFolder);
             try
             {
                 ShowWizard();
