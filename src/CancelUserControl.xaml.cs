@@ -88,7 +88,8 @@ namespace SetupPagesLib
             }
             // Blocks the engine callback thread until the page is hidden again; the stopwatch only
             // measures the wait for the log.
-            if (CancelPage.Visibility == Visibility.Visible)
+            // The page's properties are read on its own thread.
+            if (CancelPage.Dispatcher.Invoke(() => CancelPage.Visibility) == Visibility.Visible)
             {
                 stopWatch.Start();
                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, "WaitCancelStarted");

@@ -75,6 +75,7 @@ namespace SetupPagesLib
         public override void PageAnimatingToVisible()
         {
             bool isChecked = EulaAcceptedCheckBox.IsChecked ?? false;
+            WixInstallBA.WixInstallBA.SetupView.CollapseButtonPane(isChecked, InstallDirectorySetupButtonPage, false);
         }
 
         public override void PageAnimatingToHide()
@@ -85,6 +86,7 @@ namespace SetupPagesLib
         private void EulaAcceptedCheckBox_Click(object sender, RoutedEventArgs e)
         {
             var source = sender as CheckBox;
+            WixInstallBA.WixInstallBA.SetupView.CollapseButtonPane(source.IsChecked ?? false, InstallDirectorySetupButtonPage, true);
         }
 
         private void LicensingAgreement_HyperLink_MouseDown(object sender, MouseButtonEventArgs e)

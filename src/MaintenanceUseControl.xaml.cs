@@ -37,6 +37,15 @@ namespace SetupPagesLib
             SetBinding(MaitenanceUserControlProperty, setBinding);
         }
 
+        /// <summary>
+        /// The button's Tag names the action; the planned action's callback moves on.
+        /// </summary>
+        private void ButtonClick_MaintenanceAction(object sender, RoutedEventArgs e)
+        {
+            if (!(DataContext is WixInstallBA.SetupViewModel viewModel)) return;
+            viewModel.PlannedAction = (LaunchAction)System.Enum.Parse(typeof(LaunchAction), (string)((FrameworkElement)sender).Tag);
+        }
+
         private static void IsMaitenanceModeOccuredCallBack(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // Nothing happens until the setup view exists and the DataContext is the setup view

@@ -80,7 +80,7 @@ namespace SetupPagesLib
             else
             {
                 PackageCacheSettings.s_packageCacheLocation = string.Empty;
-                PackageCacheSettings.s_packageCacheLocationAlreadyDefined = true;
+                PackageCacheSettings.s_packageCacheLocationAlreadyDefined = false;
                 PackageCacheSettings.s_Error = string.Empty;
                 PackageCacheRedefineTextBox.Text = string.Empty;
             }
@@ -143,6 +143,13 @@ namespace SetupPagesLib
             if (string.IsNullOrEmpty(packageCacheText))
             {
                 ErrorMsg.Text = SetupPagesLib.Properties.Resources.ErrorText_EmptyPackageCacheLocation;
+                return;
+            }
+
+            // The check of the typed folder (or the location already defined) refuses it.
+            if (!string.IsNullOrEmpty(PackageCacheSettings.s_Error))
+            {
+                ErrorMsg.Text = PackageCacheSettings.s_Error;
                 return;
             }
 

@@ -161,7 +161,8 @@ namespace SetupPagesLib
             }
             // The wait happens only if the page is visible at call time; a page shown afterwards
             // does not hold this callback.
-            if (WarningPage.Visibility == Visibility.Visible)
+            // The page's properties are read on its own thread.
+            if (WarningPage.Dispatcher.Invoke(() => WarningPage.Visibility) == Visibility.Visible)
             {
                 stopWatchCancelPage.Start();
                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, "WaitWarningStarted");
