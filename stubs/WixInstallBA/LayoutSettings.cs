@@ -34,6 +34,12 @@ namespace WixInstallBA
         [XmlArray("Features"), XmlArrayItem("Feature")]
         public List<LayoutFeature> Features { get; set; }
 
+        /// <summary>
+        /// Root grid name of the page that adds a package.
+        /// </summary>
+        [XmlAttribute]
+        public string AddedPackagePage { get; set; }
+
         public static LayoutSettings Load(string path)
         {
             using (Stream stream = File.OpenRead(path))

@@ -50,6 +50,7 @@ namespace WixInstallBA
             FlatenedFeatureList = new ObservableCollection<FeatureViewModel>();
             BeDatasetPackagesList = new ObservableCollection<DatasetViewModel>();
             CompanionProductsList = new ObservableCollection<CompanionProductViewModel>();
+            AddedPackagePageName = model.LayoutSettings.AddedPackagePage;
             foreach (LayoutFeature feature in model.LayoutSettings.Features)
             {
                 FeatureViewModel featureViewModel = new FeatureViewModel(feature);
@@ -129,7 +130,8 @@ namespace WixInstallBA
         }
 
         /// <summary>
-        /// Root grid name of the page that adds a package; null while the layout has none.
+        /// Root grid name of the page that adds a package, named in the layout; null while the
+        /// layout has none.
         /// </summary>
         public string AddedPackagePageName { get; set; }
 
