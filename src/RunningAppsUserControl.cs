@@ -31,16 +31,23 @@ namespace SetupPagesLib
 
         public void ReScan()
         {
+            RunningApp[] previousApps = new RunningApp[Applications.Count];
+            Applications.CopyTo(previousApps, 0);
             try
             {
                 // Clears the list first, so the rescan action is expected to refill Applications.
-                // If the action throws, the list stays empty.
+                // If the action throws, the list goes back to the apps found before.
                 Applications.Clear();
                 m_rescanAction();
             }
             catch(Exception ex)
             {
                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Error, string.Format("Failed rescan with error {0}", ex));
+                Applications.Clear();
+                foreach (RunningApp app in previousApps)
+                {
+                    Applications.Add(app);
+                }
             }
         }
 
@@ -67,10 +74,9 @@ namespace SetupPagesLib
         }
 
         /// <summary>
-        /// This event is static and shared by every instance, and each constructor replaces it. A
-        /// Wait on an older instance can miss a Set made on a newer one.
+        /// Each instance has its own event, so a Wait is released only by its own instance.
         /// </summary>
-        private static ManualResetEvent sResetEvent = new ManualResetEvent(false);
+        private ManualResetEvent sResetEvent;
         private Action m_rescanAction;
         private RunningAppResult m_result;
         private ObservableCollection<RunningApp> m_runningApps;

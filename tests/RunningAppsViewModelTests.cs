@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -32,6 +33,21 @@ namespace SetupPagesLib.Tests
         }
 
         [Fact]
+        public async Task AWaitIsReleasedByItsOwnViewModelAfterAnotherIsMade()
+        {
+            RunningAppsViewModel first = new RunningAppsViewModel(() => { });
+            Thread waiter = null;
+            Task<RunningAppResult> firstWait = Task.Run(() => { waiter = Thread.CurrentThread; return first.Wait(); });
+            SpinWait.SpinUntil(() => waiter != null && (waiter.ThreadState & ThreadState.WaitSleepJoin) != 0, 10000);
+
+            new RunningAppsViewModel(() => { });
+            first.Cancel();
+
+            Assert.Same(firstWait, await Task.WhenAny(firstWait, Task.Delay(10000)));
+            Assert.Equal(RunningAppResult.CANCELLED, await firstWait);
+        }
+
+        [Fact]
         public void ReScanEmptiesTheListBeforeTheRescanAction()
         {
             RunningAppsViewModel viewModel = null;
@@ -52,7 +68,8 @@ namespace SetupPagesLib.Tests
 
             viewModel.ReScan();
 
-            Assert.Empty(viewModel.Applications);
+            RunningApp application = Assert.Single(viewModel.Applications);
+            Assert.Equal("closed", application.Name);
             Assert.Contains("Failed rescan with error System.InvalidOperationException: scan failed", File.ReadAllText(m_bundle.LogFile));
         }
     }
