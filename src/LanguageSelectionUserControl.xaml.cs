@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using WixInstallBA;
@@ -178,7 +179,16 @@ namespace SetupPagesLib
                         // The mutex is released before Start so the new instance does not find it
                         // held; the dispatcher shutdown then ends this instance.
                         SessionMutex.GetSessionMutex().ReleaseMutex(); // bundle's global mutex must be released before the new process is launched
-                        p.Start();
+                        try
+                            {
+                            p.Start();
+                            }
+                        catch
+                            {
+                            // No new instance started, so this one takes the mutex back.
+                            SessionMutex.GetSessionMutex().WaitOne();
+                            throw;
+                            }
 
                         WixInstallBA.WixInstallBA.WixInstallBADispatcher.InvokeShutdown();
                         });
@@ -199,12 +209,13 @@ namespace SetupPagesLib
             foreach (var command in commands)
                 {
                 // Case-insensitive, so "bebundleculture=de" is dropped too.
+                // An argument with a space, a tab or a quote is quoted again, its quotes and the
+                // backslashes before them escaped, so the new process reads it as one argument.
                 if (!command.StartsWith("BeBundleCulture=", StringComparison.InvariantCultureIgnoreCase))
-                    refreshedCommands.Add(command);
+                    refreshedCommands.Add(command.IndexOfAny(new[] { ' ', '\t', '"' }) < 0 ? command : "\"" + Regex.Replace(Regex.Replace(command, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"");
                 }
 
-            // Arguments are rejoined with single spaces and no added quoting, so one containing a
-            // space is passed as separate words.
+            // Arguments are rejoined with single spaces.
             var commandWithoutLanguage = string.Join(" ", refreshedCommands.ToArray());
             WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, string.Format("GetCommandWithoutLanguage: New set of commands {0}", commandWithoutLanguage));
 
