@@ -134,9 +134,12 @@ namespace SetupPagesLib
                 default:
 
                     // Install, Uninstall and any unlisted action show the enum name as both the
-                    // caption and the tooltip.
+                    // caption and the tooltip, and show the action button again.
                     actionTitle = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
                     actionText  = WixInstallBA.WixInstallBA.SetupModel.PlannedAction.ToString();
+
+                    sender.FeaturePageActionButtonName.Visibility                = Visibility.Visible;
+                    sender.FeaturePageActionButtonNameGrid.Visibility            = Visibility.Visible;
 
                     break;
             }
@@ -181,11 +184,12 @@ namespace SetupPagesLib
 
             List<string> strDescriptionLines = new List<string> ();
 
-            // Companion features and companion products return before the text block is written,
-            // so the description of the previously selected item stays on screen.
+            // Companion features and companion products clear the text block and return, so no
+            // description of the previously selected item stays on screen.
             if (YesNoToBool(itemCurrent.FeatureNodeFromLayout.IsCompanionFeature) == true
                 || YesNoToBool(itemCurrent.FeatureNodeFromLayout.IsCompanionProduct) == true)
             {
+                FeatureDiscriptionTextBlock.Text = string.Empty;
                 return;
             }
 

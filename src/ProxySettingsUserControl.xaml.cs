@@ -15,9 +15,9 @@ namespace SetupPagesLib
     {
         /// <summary>
         /// Bound to IsProxyAuthenticationNeeded on the DataContext; each value change shows the
-        /// proxy page.
+        /// proxy page. It starts as false, the flag's own first value, so binding it shows nothing.
         /// </summary>
-        public static readonly DependencyProperty ProxySettingsNeededProperty = DependencyProperty.Register("IsProxyAuthenticationNeededProperty", typeof(object), typeof(ProxySettingsUserControl), new PropertyMetadata(default(object), IsProxyAuthenticationNeededChangedCallBack));
+        public static readonly DependencyProperty ProxySettingsNeededProperty = DependencyProperty.Register("IsProxyAuthenticationNeededProperty", typeof(object), typeof(ProxySettingsUserControl), new PropertyMetadata(false, IsProxyAuthenticationNeededChangedCallBack));
 
         public object IsProxyAuthenticationNeededProperty
         {

@@ -164,8 +164,9 @@ namespace SetupPagesLib
 
             // Removes a single trailing backslash. Without this, "D:\Cache\" would become
             // D:\Cache\" with the closing quote escaped on the helper's command line. Example:
-            // "D:\Cache\" becomes "D:\Cache".
-            if (packageCacheText.EndsWith("\\"))
+            // "D:\Cache\" becomes "D:\Cache". A drive's root such as "D:\" keeps it, since "D:"
+            // names the drive's current folder; its backslash is doubled on the command line.
+            if (packageCacheText.EndsWith("\\") && Path.GetPathRoot(packageCacheText) != packageCacheText)
             {
                 packageCacheText = packageCacheText.Substring(0, packageCacheText.Length - 1);
             }
@@ -186,7 +187,7 @@ namespace SetupPagesLib
             processStartInfo.CreateNoWindow = true;
             // The path is wrapped in quotes so that folders containing spaces arrive as one
             // argument.
-            processStartInfo.Arguments = "\"" + packageCacheText + "\"";
+            processStartInfo.Arguments = "\"" + packageCacheText + (packageCacheText.EndsWith("\\") ? "\\\"" : "\"");
             try
             {
                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Standard, "PackageCacheDirectory:: Running the application");
@@ -199,9 +200,10 @@ namespace SetupPagesLib
 
                     Error error = (Error)errorCode;
 
-                    // The helper's exit code is cast to Error. CANT_CREATE_HKCU and any unlisted
-                    // code fall through with no message and no variable update, yet the modal
-                    // still closes below.
+                    // The helper's exit code is cast to Error. A code that sets an error text
+                    // returns, so the modal stays open to show it. CANT_CREATE_HKCU and any
+                    // unlisted code fall through with no message and no variable update, yet the
+                    // modal still closes below.
                     switch (error)
                     {
                         case Error.SUCCESS:
@@ -213,13 +215,13 @@ namespace SetupPagesLib
                             {
                                 ErrorMsg.Text = SetupPagesLib.Properties.Resources.ErrorText_FaileToRegister;
                                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, SetupPagesLib.Properties.Resources.ErrorText_FaileToRegister);
-                                break;
+                                return;
                             }
                         case Error.DELETED_BOTH_REG:
                             {
                                 ErrorMsg.Text = SetupPagesLib.Properties.Resources.ErrorText_FaileToRegister;
                                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "Failed to create registry so deleting the both registeries");
-                                break;
+                                return;
                             }
                         // An existing HKLM entry still records the typed path in the engine
                         // variable, while the page shows the "already available" text.
@@ -228,7 +230,7 @@ namespace SetupPagesLib
                                 ErrorMsg.Text = SetupPagesLib.Properties.Resources.ErrorText_AlreadyAvailable;
                                 WixInstallBA.WixInstallBA.SetupModel.SetStringVariable("WixPackageCacheDirectory", packageCacheText);
                                 WixInstallBA.WixInstallBA.SetupModel.Engine.Log(LogLevel.Error, "both registeries are already there so not creating new.");
-                                break;
+                                return;
                             }
                         case Error.HKCU_ALREADY_AVAILABLE:
                             {
@@ -242,10 +244,10 @@ namespace SetupPagesLib
             }
             catch (Exception ex)
             {
-                // A declined UAC prompt surfaces as an exception from Process.Start. Its message
-                // text is matched to choose the elevation-specific error. Any other failure is
-                // reported as an invalid location.
-                if (ex.Message.ToLower().Contains("elevation"))
+                // A declined UAC prompt (ERROR_CANCELLED) or a refused elevation
+                // (ERROR_ELEVATION_REQUIRED) surfaces as a Win32Exception from Process.Start, in
+                // any language. Any other failure is reported as an invalid location.
+                if (ex is System.ComponentModel.Win32Exception win32Error && (win32Error.NativeErrorCode == 1223 || win32Error.NativeErrorCode == 740))
                 {
                     ErrorMsg.Text = SetupPagesLib.Properties.Resources.ErrorText_Admin_Elevation_PackageCache;
                 }

@@ -28,17 +28,19 @@ namespace SetupPagesLib
 
         private void RepairSelectionPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Back is hidden only when the sequence has no back page and the page is becoming
-            // visible; in every other case, including the page being hidden, Cancel is hidden
-            // instead.
+            // Back is hidden and Cancel shown only when the sequence has no back page and the
+            // page is becoming visible; in every other case, including the page being hidden,
+            // Cancel is hidden and Back shown instead.
             if (!WixInstallBA.WixInstallBA.SetupView.IsUISequenceContainsBackPage &&
                 (bool)e.NewValue == true)
             {
                 this.RepairPageBackButton.Visibility = Visibility.Hidden;
+                this.RepairPageCancelButton.Visibility = Visibility.Visible;
             }
             else
             {
                 this.RepairPageCancelButton.Visibility = Visibility.Hidden;
+                this.RepairPageBackButton.Visibility = Visibility.Visible;
             }
         }
 

@@ -57,7 +57,7 @@ namespace SetupPagesLib
             {
                 warningMessageTextBlock.Visibility = System.Windows.Visibility.Visible;
                 warningImage.Visibility = System.Windows.Visibility.Visible;
-                warningMessageTextBlock.Text = String.Format(WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("BeWarningOnUninstall"));
+                warningMessageTextBlock.Text = WixInstallBA.WixInstallBA.SetupModel.SafeStringVariable("BeWarningOnUninstall");
             }
         }
 
