@@ -264,7 +264,7 @@ namespace SetupPagesLib
                 string pathToCheck = AddedPackagePath;
                 string filter = "";
                 // A path that is not an existing folder is split: "C:\Kits\se" lists entries of
-                // "C:\Kits" whose full path contains "se".
+                // "C:\Kits" whose name contains "se".
                 if (!Directory.Exists(AddedPackagePath))
                 {
                     pathToCheck = Path.GetDirectoryName(AddedPackagePath);
@@ -279,9 +279,8 @@ namespace SetupPagesLib
 
                 foreach (string directoryPath in Directory.GetDirectories(pathToCheck))
                 {
-                      // The filter is matched against the full path, so it can match the parent
-                      // folder name as well as the last part.
-                      if (directoryPath.ToLower().Contains(filter.ToLower()))
+                      // The filter is matched against the entry's name, not its parent folders.
+                      if (Path.GetFileName(directoryPath).ToLower().Contains(filter.ToLower()))
                          {
                              PackagePathOptionsList.Add(directoryPath);                        
                          };
@@ -291,7 +290,7 @@ namespace SetupPagesLib
                     foreach (string filePath in Directory.GetFiles(pathToCheck))
                 {
                          extension =  Path.GetExtension(filePath).ToLower();
-                               if (filePath.ToLower().Contains(filter.ToLower()) || filter == "")
+                               if (Path.GetFileName(filePath).ToLower().Contains(filter.ToLower()) || filter == "")
                           {
                                    if (allowedExtensions.Contains(extension))
                                   {
@@ -388,25 +387,27 @@ namespace SetupPagesLib
             _propertyNames.Clear();
             try
             {
-                Microsoft.Deployment.WindowsInstaller.Database database = new Microsoft.Deployment.WindowsInstaller.Database(AddedPackagePath, DatabaseOpenMode.ReadOnly);
-                System.Collections.IList result;
-                foreach (string msiTable in msiTablesToPopulateProperties)
+                // The database is disposed even when a query throws; the error is only written
+                // to the log.
+                using (Microsoft.Deployment.WindowsInstaller.Database database = new Microsoft.Deployment.WindowsInstaller.Database(AddedPackagePath, DatabaseOpenMode.ReadOnly))
                 {
-                    result = database.ExecuteQuery("SELECT " + msiTable + " FROM " + msiTable, new object[0]);
-                    for (int i = 0; i < result.Count; i++)
+                    System.Collections.IList result;
+                    foreach (string msiTable in msiTablesToPopulateProperties)
                     {
-                        string propertyName = result[i].ToString();
-                        // Only all-upper-case names are kept; the blocked names are removed as
-                        // well.
-                        if (propertyName == propertyName.ToUpper() && !IsBlackListedProperty(propertyName))
+                        result = database.ExecuteQuery("SELECT " + msiTable + " FROM " + msiTable, new object[0]);
+                        for (int i = 0; i < result.Count; i++)
                         {
-                            _propertyNames.Add(propertyName);
+                            string propertyName = result[i].ToString();
+                            // Only all-upper-case names are kept; the blocked names are removed as
+                            // well.
+                            if (propertyName == propertyName.ToUpper() && !IsBlackListedProperty(propertyName))
+                            {
+                                _propertyNames.Add(propertyName);
+                            }
                         }
+                        result = null;
                     }
-                    result = null;
                 }
-                // Dispose is skipped if a query throws, and the error is only written to the log.
-                database.Dispose();
             }
             catch (Exception ex)
             {
@@ -491,6 +492,7 @@ namespace SetupPagesLib
                     {
                         isPropertyNameSide = true;
                         isPropertyValueSide = false;
+                        propertyName = string.Empty;
                         propertyValue = string.Empty;
                         _startOfLastEditingTextItem = position;
                     }

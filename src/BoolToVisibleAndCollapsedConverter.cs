@@ -20,8 +20,8 @@ namespace SetupPagesLib
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Only the exact string "Visible" converts back to true.
-            return (string)value == "Visible";
+            // Only the exact string "Collapsed" converts back to true, as Convert gave it.
+            return (string)value == "Collapsed";
         }
 
         #endregion

@@ -291,25 +291,27 @@ namespace SetupPagesLib
 
             try
             {
-                Database msiDb = new Database(m_filePath, DatabaseOpenMode.ReadOnly);
-                // ExecuteQuery returns every cell in one flat list. The Property table has two
-                // columns, so even indexes hold names and the next item holds the value.
-                IList records = msiDb.ExecuteQuery("SELECT * FROM Property");
-
-                // The Count - 1 bound keeps n + 1 inside the list when the count is odd.
-                for (int n = 0; n < records.Count - 1; n += 2)
+                // The database is disposed even when the query throws.
+                using (Database msiDb = new Database(m_filePath, DatabaseOpenMode.ReadOnly))
                 {
-                    string c = records[n].ToString();
+                    // ExecuteQuery returns every cell in one flat list. The Property table has two
+                    // columns, so even indexes hold names and the next item holds the value.
+                    IList records = msiDb.ExecuteQuery("SELECT * FROM Property");
 
-                    // Property names are matched case-sensitively.
-                    if (propertyName == c)
+                    // The Count - 1 bound keeps n + 1 inside the list when the count is odd.
+                    for (int n = 0; n < records.Count - 1; n += 2)
                     {
-                        propertyValue = records[n + 1].ToString().ToLower();
-                        break;
+                        string c = records[n].ToString();
+
+                        // Property names are matched case-sensitively.
+                        if (propertyName == c)
+                        {
+                            propertyValue = records[n + 1].ToString().ToLower();
+                            break;
+                        }
                     }
+                    records = null;
                 }
-                records = null;
-                msiDb.Dispose();
             }
             catch 
             { }
